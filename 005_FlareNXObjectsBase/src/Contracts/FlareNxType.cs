@@ -1,0 +1,12 @@
+namespace FlareNX.Objects.Base.Contracts
+{
+    /// <summary>
+    /// Variants of the laser.
+    /// </summary>
+    public enum FlareNxType
+    {
+        UV,
+        GN,
+        IR
+    }
+}
