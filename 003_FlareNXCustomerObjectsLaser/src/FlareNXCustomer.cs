@@ -47,7 +47,7 @@ namespace FlareNX.Customer.Objects.Laser
         {
             try
             {
-                GetStatusValue(StatusType.Failure, 19)?.Observe(status);
+                GetStatusValue(StatusType.ControllerFault, 19)?.Observe(status);
             }
             catch (Exception ex)
             {
@@ -59,7 +59,7 @@ namespace FlareNX.Customer.Objects.Laser
         {
             try
             {
-                var value = GetStatusValue(StatusType.Failure, 19);
+                var value = GetStatusValue(StatusType.ControllerFault, 19);
                 if (value == null) { return; }
 
                 // The handler is async void; anything thrown after the lock escapes the try around
@@ -87,7 +87,7 @@ namespace FlareNX.Customer.Objects.Laser
 
         private void AddWarmUpRegistration()
         {
-            var warmUp = GetStatusValue(StatusType.Warning, 1);
+            var warmUp = GetStatusValue(StatusType.HeadStatus, 1);
             if (warmUp == null) { return; }
 
             warmUp.ValueChanged += (obj, args) =>
@@ -107,7 +107,7 @@ namespace FlareNX.Customer.Objects.Laser
 
         private void ObserveLaserWarmUp(bool expected)
         {
-            var warmUp = GetStatusValue(StatusType.Warning, 1);
+            var warmUp = GetStatusValue(StatusType.HeadStatus, 1);
             if (warmUp == null) { return; }
 
             warmUp.Observe(expected);
@@ -137,11 +137,11 @@ namespace FlareNX.Customer.Objects.Laser
                     new Job
                     {
                         Task = async () => await RequestStatusUpdates(token, onUpdates),
-                        Type = ExecutionType.Force
+                        Type = ExecutionType.Periodic
                     }
                 };
 
-                // Queues the forced status request with a 1000 interval on the update manager.
+                // Queues the periodic status request with a 1000 interval on the update manager.
                 LaserUpdateManager?.StartQueue(tasks, token, 1000);
             }
             catch (TaskCanceledException) { }
@@ -267,7 +267,7 @@ namespace FlareNX.Customer.Objects.Laser
         {
             // The count is only sent in multiple-pulse mode; in any other mode the call does
             // nothing.
-            if (PulseMode != PulseMode.MultiplePulse) { return; }
+            if (PulseMode != PulseMode.Burst) { return; }
 
             await LaserUpdateManager.ManageTask(async () =>
             {

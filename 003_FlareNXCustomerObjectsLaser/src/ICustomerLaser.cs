@@ -17,7 +17,7 @@ namespace FlareNX.Customer.Objects.Laser
     /// Customer-facing laser operations; commands are queued, and callbacks report their
     /// completion.
     /// </summary>
-    public interface ICustomer
+    public interface ICustomerLaser : ILaser
     {
         Task SetTYP(string par1, string par2, CancellationToken token, ConfirmSuccessAsync confirm);
         Task GetTypParameters(CancellationToken token, TypParametersAsyncCallBack responseCallBack);

@@ -11,7 +11,7 @@ namespace FlareNX.Objects.Base.Contracts
     /// </summary>
     public interface ILaserUpdateManager
     {
-        Task ManageTask(Func<Task> task, ExecutionType freq);
+        Task ManageTask(Func<Task> task, ExecutionType freq = ExecutionType.Once);
         /// <summary>
         /// The interval sets the gap between periodic runs until the token is cancelled or
         /// StopQueue is called.

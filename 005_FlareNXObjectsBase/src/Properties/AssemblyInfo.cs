@@ -1,4 +1,5 @@
 using System;
+using JetBrains.Annotations;
 
 namespace FlareNX.Objects.Base.Properties
 {
