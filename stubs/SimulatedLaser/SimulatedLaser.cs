@@ -252,12 +252,14 @@ namespace FlareNX.Stubs
                 {
                     var reply = _laser.Answer(line.Trim());
                     if (reply == null || !_laser.Answering) continue;
-                    Task.Run(() =>
+                    // A thread of its own, as a real port's event thread, so a busy thread pool
+                    // does not hold the reply back.
+                    Task.Factory.StartNew(() =>
                     {
                         if (!IsOpen) return;
                         lock (_output) _output.AddRange(Encoding.ASCII.GetBytes(reply));
                         DataReceived?.Invoke(this, null);
-                    });
+                    }, TaskCreationOptions.LongRunning);
                 }
             }
         }
