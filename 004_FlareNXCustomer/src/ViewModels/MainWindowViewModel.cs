@@ -14,6 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using NLog;
 
 namespace FlareNXCustomer.ViewModels
 {
@@ -23,6 +24,11 @@ namespace FlareNXCustomer.ViewModels
     public class MainWindowViewModel : ViewModelBaseExtension
     {
         #region members
+
+        /// <summary>
+        /// the Logger
+        /// </summary>
+        private readonly Logger _logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
         /// Value validator
