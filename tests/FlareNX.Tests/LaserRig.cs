@@ -16,12 +16,12 @@ namespace FlareNX.Tests
     public class LaserRig
     {
         public SimulatedLaser Device { get; } = new SimulatedLaser();
-        public FlareNXCustomer Laser { get; }
+        public FlareNX.Customer.Objects.Laser.FlareNXCustomer Laser { get; }
         public List<ErrorOccuredEventArgs> Errors { get; } = new List<ErrorOccuredEventArgs>();
 
         public LaserRig()
         {
-            Laser = new FlareNXCustomer(new FlareNXLaserCom(Device), new FlareNXUpdateManager());
+            Laser = new FlareNX.Customer.Objects.Laser.FlareNXCustomer(new FlareNXLaserCom(Device), new FlareNXUpdateManager());
             Laser.OnErrorOccurred += (_, e) => { lock (Errors) Errors.Add(e); };
         }
 
