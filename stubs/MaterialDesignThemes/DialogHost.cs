@@ -1,6 +1,8 @@
 // STAND-IN: the MaterialDesignThemes package is not served here. This stands in for its dialog
-// host with the members the program calls: Show puts the content in a modal window and returns
-// the parameter passed to CloseDialogCommand; only that command closes the dialog.
+// host with the members the program calls. Show puts the content in a dialog window over the main
+// window, whose content is disabled meanwhile as under the package's overlay, and completes with
+// the parameter passed to CloseDialogCommand; only that command closes the dialog, while the main
+// window can still be closed.
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -13,27 +15,35 @@ namespace MaterialDesignThemes.Wpf
 
         public static Task<object> Show(object content)
         {
-            object result = null;
-            var closing = false;
+            var result = new TaskCompletionSource<object>();
             var owner = Application.Current?.MainWindow;
+            if (owner is { IsVisible: false }) owner = null;
+            var covered = owner?.Content as UIElement;
+
             var window = new Window
             {
                 Content = content,
+                Owner = owner,
                 SizeToContent = SizeToContent.WidthAndHeight,
-                WindowStyle = WindowStyle.ToolWindow,
                 ResizeMode = ResizeMode.NoResize,
-                WindowStartupLocation = owner is { IsVisible: true } ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen,
-                Owner = owner is { IsVisible: true } ? owner : null,
+                WindowStyle = WindowStyle.ToolWindow,
+                ShowInTaskbar = false,
+                WindowStartupLocation = owner == null ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner,
             };
             window.CommandBindings.Add(new CommandBinding(CloseDialogCommand, (_, e) =>
             {
-                result = e.Parameter;
-                closing = true;
+                result.TrySetResult(e.Parameter);
                 window.Close();
             }));
-            window.Closing += (_, e) => e.Cancel = !closing;
-            window.ShowDialog();
-            return Task.FromResult(result);
+            window.Closing += (_, e) => e.Cancel = !result.Task.IsCompleted;
+            window.Closed += (_, _) =>
+            {
+                if (covered != null) covered.IsEnabled = true;
+            };
+
+            if (covered != null) covered.IsEnabled = false;
+            window.Show();
+            return result.Task;
         }
     }
 }
