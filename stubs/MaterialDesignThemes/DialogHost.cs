@@ -1,8 +1,9 @@
 // STAND-IN: the MaterialDesignThemes package is not served here. This stands in for its dialog
 // host with the members the program calls. Show puts the content in a dialog window over the main
 // window, whose content is disabled meanwhile as under the package's overlay, and completes with
-// the parameter passed to CloseDialogCommand; only that command closes the dialog, while the main
-// window can still be closed.
+// the parameter passed to CloseDialogCommand. Only that command closes the dialog; closing the
+// main window closes it too, with null.
+using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -35,11 +36,18 @@ namespace MaterialDesignThemes.Wpf
                 result.TrySetResult(e.Parameter);
                 window.Close();
             }));
+            CancelEventHandler ownerClosing = (_, _) =>
+            {
+                result.TrySetResult(null);
+                window.Close();
+            };
             window.Closing += (_, e) => e.Cancel = !result.Task.IsCompleted;
             window.Closed += (_, _) =>
             {
+                if (owner != null) owner.Closing -= ownerClosing;
                 if (covered != null) covered.IsEnabled = true;
             };
+            if (owner != null) owner.Closing += ownerClosing;
 
             if (covered != null) covered.IsEnabled = false;
             window.Show();
