@@ -36,13 +36,12 @@ namespace Solrovio.Software.Utils.WpfHelpers.Commands
 
         /// <summary>
         /// Converts a bound parameter to the command's type; strings from the view are converted
-        /// to numbers and enums.
+        /// to numbers, e.g. "-1" to -1.
         /// </summary>
         protected static T Convert<T>(object parameter)
         {
             if (parameter == null) return default;
             if (parameter is T typed) return typed;
-            if (typeof(T).IsEnum) return (T)Enum.Parse(typeof(T), parameter.ToString());
             return (T)System.Convert.ChangeType(parameter, typeof(T));
         }
     }
