@@ -320,14 +320,16 @@ namespace Solrovio.Communication.Serial
         /// <param name="e"></param>
         private void DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            // Runs on the port's event thread; only the append into the shared buffer is done
-            // under Lock.
-            var cnt = Rs232.BytesToRead;
-            var bytes = new byte[cnt];
-            Rs232.Read(bytes, 0, cnt);
+            // Runs on the port's event thread; the port is read under Lock, so a concurrent
+            // Disconnect or ConnectTo cannot take it away mid-read, and only the bytes actually
+            // read are appended.
             lock (Lock)
             {
-                _buffer.AddRange(bytes);
+                if (!IsConnected) return;
+                var cnt = Rs232.BytesToRead;
+                var bytes = new byte[cnt];
+                var read = Rs232.Read(bytes, 0, cnt);
+                _buffer.AddRange(bytes.Take(read));
             }
         }
 
