@@ -139,6 +139,14 @@ namespace FlareNX.Stubs
         /// <summary>False: commands are read but never answered.</summary>
         public bool Answering { get; set; } = true;
 
+        /// <summary>The next n replies are lost on the line; their commands are still carried out.</summary>
+        public int RepliesToLose { get; set; }
+
+        private bool LoseReply()
+        {
+            lock (this) return RepliesToLose > 0 && RepliesToLose-- > 0;
+        }
+
         /// <summary>True: open ports are closed and no port opens any more.</summary>
         public bool Unplugged { get; private set; }
 
@@ -251,7 +259,7 @@ namespace FlareNX.Stubs
                 foreach (var line in lines.Take(lines.Length - 1).Where(l => l.Length > 0))
                 {
                     var reply = _laser.Answer(line.Trim());
-                    if (reply == null || !_laser.Answering) continue;
+                    if (reply == null || !_laser.Answering || _laser.LoseReply()) continue;
                     // A thread of its own, as a real port's event thread, so a busy thread pool
                     // does not hold the reply back.
                     Task.Factory.StartNew(() =>

@@ -170,6 +170,17 @@ namespace FlareNX.Tests
             Assert.Equal(0.003, _rig.Device.TypA);
             Assert.Equal(30, _rig.Device.TypB);
             Assert.Contains(Resources.ParametersSetSuccess, _rig.User.Notifications);
+
+            // A refusal that answers a retry, after a lost reply or a dropped and reconnected
+            // link, is reported and not confirmed.
+            var refused = new object[] { "0.004", "30.5" };
+            _rig.User.TypAnswers.Enqueue(new Func<object>(() => { _rig.Device.RepliesToLose = 1; return refused; }));
+            await _rig.Main.SetTYP.Run();
+            _rig.User.TypAnswers.Enqueue(new Func<object>(() => { _rig.Device.DropConnection(); return refused; }));
+            await _rig.Main.SetTYP.Run();
+            Assert.Equal(3, _rig.CountReceived("TYP 0.004|30.5"));
+            Assert.Single(_rig.User.Notifications, n => n == Resources.ParametersSetSuccess);
+            await LaserRig.WaitUntil(() => { lock (_rig.User.ShownErrors) return _rig.User.ShownErrors.Count(e => e.Message.Contains("TYP 0.004|30.5")) == 2; });
         }
 
         [Fact]

@@ -47,6 +47,7 @@ namespace FlareNX.Tests
 
     /// <summary>
     /// Answers the dialogs as a user would; with no port left to pick, the port dialog stays open.
+    /// A TYP answer may be a function, run while the dialog is open.
     /// </summary>
     public class User : INotifier
     {
@@ -75,7 +76,8 @@ namespace FlareNX.Tests
         {
             await Task.Yield();
             TypDialogs.Add(vm);
-            return TypAnswers.Dequeue();
+            var answer = TypAnswers.Dequeue();
+            return answer is Func<object> answering ? answering() : answer;
         }
 
         public async Task<bool> InformUserOfError(Error error)

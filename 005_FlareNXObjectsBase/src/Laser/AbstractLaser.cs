@@ -837,7 +837,10 @@ namespace FlareNX.Objects.Base.Laser
             {
                 try
                 {
-                    return await LaserCom.SendWithResponse(command, token);
+                    var r = await LaserCom.SendWithResponse(command, token);
+                    if ( r != null ) return ValidResponse(r, command) ? r : null;
+                    HandleError(Resources.FailedNoResponse);
+                    return null;
                 }
                 catch (TimeoutException)
                 {
@@ -905,7 +908,13 @@ namespace FlareNX.Objects.Base.Laser
                     if ( string.IsNullOrEmpty(_comPort) ) return null;
                 }
 
-                if ( AttemptReconnect() ) return await LaserCom.SendWithResponse(cmd, token);
+                if ( AttemptReconnect() )
+                {
+                    var r = await LaserCom.SendWithResponse(cmd, token);
+                    if ( r != null ) return ValidResponse(r, cmd) ? r : null;
+                    HandleError(Resources.FailedNoResponse);
+                    return null;
+                }
 
                 Stop();
                 OnErrorOccurred?.Invoke(this, new ConnectionLostEventArgs());
