@@ -248,6 +248,7 @@ namespace FlareNX.Tests
             var main = _rig.Main;
             await LaserRig.WaitUntil(() => main.StatusViewModel.CurrentStatuses.Count == 1);
             main.TerminalViewModel.SendCommand.Execute("SYST:SER");
+            await LaserRig.WaitUntil(() => main.TerminalViewModel.Messages.Count == 2);
 
             _ = main.Disconnect.Run();
             await LaserRig.WaitUntil(() => _rig.User.PortDialogs == 2);
