@@ -71,8 +71,10 @@ namespace FlareNX.Tests
         [Fact]
         public async Task Job04_PulseFrequency_SetsModuleTemperatureThenFrequency_InvalidSendsNothing()
         {
-            await _rig.Connect();
             var laserVm = _rig.Main.LaserViewModel;
+            await laserVm.SetPulseFrequency.Run("2011");
+            Assert.Equal(Resources.MaxValue + " 2010", laserVm.UserSetPulseFrequency.ErrorMessage);
+            await _rig.Connect();
 
             await laserVm.SetPulseFrequency.Run("1500");
             Assert.Equal(1.5, _rig.Device.FrequencyKHz);
@@ -259,6 +261,8 @@ namespace FlareNX.Tests
             Assert.Equal(string.Empty, main.LaserViewModel.UserSetPulseFrequency.Value);
             Assert.Empty(main.TerminalViewModel.Messages);
             Assert.Empty(main.StatusViewModel.CurrentStatuses);
+            main.TerminalViewModel.SendCommand.Execute("");
+            Assert.Equal(Resources.NoEmptyValues, main.TerminalViewModel.CurrentCommand.Value);
         }
 
         [Fact]

@@ -68,8 +68,12 @@ namespace FlareNXCustomer.ViewModels
             _validator = new LaserValueValidator();
             Laser = laser;
             Token = new System.Threading.CancellationTokenSource();
-            UserSetPulseFrequency = new UserSetValue();
-            UserSetPulseCount = new UserSetValue();
+            // The inputs carry their rules from the start, so nothing passes unchecked before the
+            // start-up values load.
+            UserSetPulseFrequency = new UserSetValue
+                { Rules = { RuleLibrary.NoEmptyString, RuleLibrary.IntContainsOnlyNumbers, RuleLibrary.NotBelow0, new MaxNumberRule(2010) } };
+            UserSetPulseCount = new UserSetValue
+                { Rules = { RuleLibrary.NoEmptyString, RuleLibrary.IntContainsOnlyNumbers, RuleLibrary.NotBelow0, new MaxNumberRule(255) } };
 
             // LoadSetValues runs as the callback once the laser has read its start-up values, so
             // the inputs reflect the device rather than defaults.

@@ -515,7 +515,16 @@ namespace FlareNXCustomer.ViewModels
                         Notifier.ShowBlockingNotification(notificationVM);
 
 
-                        await Laser.ResetLaser(writeBack, Token.Token);
+                        try
+                        {
+                            await Laser.ResetLaser(writeBack, Token.Token);
+                        }
+                        catch
+                        {
+                            // A reset that throws has ended too, so the notification can be closed.
+                            writeBack(false);
+                            throw;
+                        }
                     }
                     catch (Exception e)
                     {

@@ -247,9 +247,9 @@ namespace FlareNXCustomer.ViewModels
             {
                 CommandArchive = new List<string>();
                 Messages = new ObservableCollection<TerminalMessage>();
-                // The new value has no rules, unlike the one built in the constructor and after
+                // The new value has the same rule as the one built in the constructor and after
                 // each send.
-                CurrentCommand = new UserSetValue();
+                CurrentCommand = new UserSetValue { Rules = { RuleLibrary.NoEmptyString } };
             });
         }
     }
