@@ -317,6 +317,7 @@ namespace FlareNX.Customer.Objects.Laser
             {
                 _interlockOpen = false;
                 _laserReady = true;
+                Ready = !_interlockOpen && _laserReady;
             }
 
             ObserveLaserWarmUp(true);

@@ -251,6 +251,8 @@ namespace FlareNX.Tests
             await LaserRig.WaitUntil(() => main.StatusViewModel.CurrentStatuses.Count == 1);
             main.TerminalViewModel.SendCommand.Execute("SYST:SER");
             await LaserRig.WaitUntil(() => main.TerminalViewModel.Messages.Count == 2);
+            _rig.Device.SetWarmingUp(true);
+            await LaserRig.WaitUntil(() => !_rig.Laser.Ready);
 
             _ = main.Disconnect.Run();
             await LaserRig.WaitUntil(() => _rig.User.PortDialogs == 2);
@@ -261,6 +263,7 @@ namespace FlareNX.Tests
             Assert.Equal(string.Empty, main.LaserViewModel.UserSetPulseFrequency.Value);
             Assert.Empty(main.TerminalViewModel.Messages);
             Assert.Empty(main.StatusViewModel.CurrentStatuses);
+            Assert.True(_rig.Laser.Ready);
             main.TerminalViewModel.SendCommand.Execute("");
             Assert.Equal(Resources.NoEmptyValues, main.TerminalViewModel.CurrentCommand.Value);
         }
