@@ -282,8 +282,13 @@ namespace FlareNXCustomer.ViewModels
                 while (!connected)
                 {
                     var port = await Notifier.SelectPort();
+                    // With no port on the machine SelectPort returns at once, so the next ask waits
+                    // a second instead of spinning the thread.
                     if (string.IsNullOrEmpty(port))
+                    {
+                        await Task.Delay(1000);
                         continue;
+                    }
 
                     if (!Laser.Connect(port))
                     {
