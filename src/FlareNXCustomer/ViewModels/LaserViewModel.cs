@@ -197,9 +197,8 @@ namespace FlareNXCustomer.ViewModels
                         if (!_validator.Validate(UserSetPulseCount, input))
                             return;
 
-                        // The variable holds the pulse count, not a frequency.
-                        var freq = Convert.ToInt32(input);
-                        await Laser.SetPulseCount(freq, Token.Token);
+                        var count = Convert.ToInt32(input);
+                        await Laser.SetPulseCount(count, Token.Token);
 
                     }
                     catch (Exception e)
@@ -229,7 +228,7 @@ namespace FlareNXCustomer.ViewModels
                 // state is dropped.
                 UserSetPulseFrequency = new UserSetValue()
                 {
-                    Value = Convert.ToInt32(Laser.PulseFrequency),
+                    Value = Laser.PulseFrequency,
                     Rules = new List<ValidationRule>()
                     {
                         RuleLibrary.NoEmptyString,
@@ -255,11 +254,11 @@ namespace FlareNXCustomer.ViewModels
                 UserSetPulseCount.Rules.Add(new MaxNumberRule(255));
                 // The value is set after the rules here, unlike frequency where it is set in the
                 // initializer; the effect is the same.
-                UserSetPulseCount.Value = Convert.ToInt32(Laser.PulseCount);
+                UserSetPulseCount.Value = Laser.PulseCount;
             }
             catch (Exception e)
             {
-                // A failed conversion of a laser value leaves the earlier inputs in place and only
+                // A failure here leaves the earlier inputs in place and only
                 // reports the error.
                 HandleException(e, nameof(LoadSetValues));
             }
