@@ -213,9 +213,9 @@ namespace FlareNX.Customer.Objects.Laser
 
                 // Sends the rounded temperature as an argument to the same command that reads it.
                 var command = $"{Commands.GetSetLMTemp} {rounded}";
-                var response2 = await TrySendWithResponse(command, token);
+                var temperatureResponse = await TrySendWithResponse(command, token);
 
-                return response2 != null;
+                return temperatureResponse != null;
             }
             catch (Exception ex)
             {
@@ -253,7 +253,7 @@ namespace FlareNX.Customer.Objects.Laser
             await LaserUpdateManager.ManageTask(async () =>
             {
                 // The two parameters are joined with "|" after a space, e.g. "TYP a|b".
-                var command = "TYP " + par1 + "|" + par2;
+                var command = Commands.GetTYP + " " + par1 + "|" + par2;
                 var response = await TrySendWithResponse(command, token);
 
                 if (response != null)
@@ -265,7 +265,7 @@ namespace FlareNX.Customer.Objects.Laser
 
         public override async Task SetPulseCount(int newValue, CancellationToken token)
         {
-            // The count is only sent in multiple-pulse mode; in any other mode the call does
+            // The count is only sent in burst mode; in any other mode the call does
             // nothing.
             if (PulseMode != PulseMode.Burst) { return; }
 

@@ -1,4 +1,3 @@
-using FlareNX.Customer.Objects.Laser;
 using FlareNX.Objects.Base.Contracts;
 
 namespace FlareNX.Customer.Objects.Laser
