@@ -32,11 +32,9 @@ namespace FlareNXCustomer.Objects
 
                 // Runs the action on the UI thread and awaits the task it returns, so the lock is
                 // held until the dialog closes.
-                var r = await Application.Current.Dispatcher.Invoke(
+                return await Application.Current.Dispatcher.Invoke(
                     async () => await action()
                 );
-
-                return r;
             }
             catch (Exception ex)
             {
