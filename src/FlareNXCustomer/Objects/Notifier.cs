@@ -62,15 +62,13 @@ namespace FlareNXCustomer.Objects
         {
             try
             {
-                var result = await _lockManager.AwaitAndInvoke(async () =>
+                return await _lockManager.AwaitAndInvoke(async () =>
                 {
                     return await DialogHost.Show(new TypSet()
                     {
                         DataContext = vm,
                     });
                 });
-
-                return result;
             }
             catch (Exception ex)
             {
@@ -117,7 +115,7 @@ namespace FlareNXCustomer.Objects
                 {
                     await DialogHost.Show(new Notification
                     {
-                        DataContext = new NotificationViewModel<string, bool>(message, true),
+                        DataContext = new NotificationViewModel { Message = message, CanClose = true },
                     });
                     return Task.CompletedTask;
                 });

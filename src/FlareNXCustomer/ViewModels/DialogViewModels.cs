@@ -50,20 +50,4 @@ namespace FlareNXCustomer.ViewModels
 
         public ObservableCollection<Error> Errors { get; }
     }
-
-    /// <summary>
-    /// A notification with a fixed message and whether it can be closed.
-    /// </summary>
-    public class NotificationViewModel<TMessage, TCanClose> : ViewModelBase
-    {
-        public NotificationViewModel(TMessage message, TCanClose canClose)
-        {
-            Message = message;
-            CanClose = canClose;
-        }
-
-        public TMessage Message { get; }
-
-        public TCanClose CanClose { get; }
-    }
 }
