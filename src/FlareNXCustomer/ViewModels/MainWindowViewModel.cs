@@ -59,7 +59,7 @@ namespace FlareNXCustomer.ViewModels
         }
 
         /// <summary>
-        /// The Status View <see cref="LaserViewModel"/>
+        /// The Status View <see cref="StatusViewModel"/>
         /// </summary>
         public StatusViewModel StatusViewModel
         {
@@ -68,7 +68,7 @@ namespace FlareNXCustomer.ViewModels
         }
 
         /// <summary>
-        /// the Terminal <see cref="LaserViewModel"/>
+        /// the Terminal <see cref="TerminalViewModel"/>
         /// </summary>
         public TerminalViewModel TerminalViewModel
         {
@@ -469,11 +469,11 @@ namespace FlareNXCustomer.ViewModels
 
                 // The dialog result is treated as a two-element object array: index 0 for
                 // parameter 1, index 1 for parameter 2.
-                var param1 = _validator.Validate(para1, ((object[])changedParameters)[0]);
-                var param2 = _validator.Validate(para2, ((object[])changedParameters)[1]);
+                var para1Valid = _validator.Validate(para1, ((object[])changedParameters)[0]);
+                var para2Valid = _validator.Validate(para2, ((object[])changedParameters)[1]);
                 // A non-short-circuit & runs both validations so each parameter gets its own error
                 // message.
-                if (param1 & param2)
+                if (para1Valid & para2Valid)
                 {
                     hasError = false;
                     resp = new KeyValuePair<UserSetValue, UserSetValue>(para1, para2); // return values the user chooses

@@ -5,7 +5,7 @@ using System;
 namespace FlareNXCustomer.ViewModels
 {
     /// <summary>
-    /// Represents a You- See "message" as displayed in the <see cref="TerminalView"/>
+    /// Represents a message as displayed in the <see cref="TerminalView"/>
     /// </summary>
     public class TerminalMessage
     {

@@ -1,7 +1,6 @@
 using Solrovio.Software.Utils.WpfHelpers.Commands;
 using Solrovio.Software.Utils.WpfHelpers.ViewModel;
 using FlareNXCustomer.Validation;
-using FlareNXCustomer.ViewModels;
 
 namespace FlareNXCustomer.ViewModels
 {
