@@ -18,7 +18,7 @@ namespace FlareNX.Tests
         public void Dispose() => _rig.Dispose();
 
         [Fact]
-        public async Task Job01_Connect_AsksAgainOnFailure_ThenFillsValuesAndPolls()
+        public async Task Connect_AsksAgainOnFailure_ThenFillsValuesAndPolls()
         {
             _rig.User.Ports.Enqueue("LPT1");
             await _rig.Connect();
@@ -41,7 +41,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job02_StatusView_ListsOnlySetFlags()
+        public async Task StatusView_ListsOnlySetFlags()
         {
             await _rig.Connect();
             _rig.Device.HeadFault = 0x5;
@@ -55,7 +55,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job03_LightSwitch_SendsTheOpposite_AndUnknownStateReportsNoCommand()
+        public async Task LightSwitch_SendsTheOpposite_AndUnknownStateReportsNoCommand()
         {
             await _rig.Main.LightSwitch.Run();
             Assert.True(_rig.User.Saw(BaseText.NoCommand));
@@ -69,7 +69,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job04_PulseFrequency_SetsModuleTemperatureThenFrequency_InvalidSendsNothing()
+        public async Task PulseFrequency_SetsModuleTemperatureThenFrequency_InvalidSendsNothing()
         {
             var laserVm = _rig.Main.LaserViewModel;
             await laserVm.SetPulseFrequency.Run("2011");
@@ -92,7 +92,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job05_ChangePulseMode()
+        public async Task ChangePulseMode()
         {
             await _rig.Connect();
             await _rig.Main.LaserViewModel.ChangePulseMode.Run(PulseMode.Gated);
@@ -101,7 +101,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job06_PulseCount_IsSentOnlyInBurstMode()
+        public async Task PulseCount_IsSentOnlyInBurstMode()
         {
             await _rig.Connect();
             var laserVm = _rig.Main.LaserViewModel;
@@ -118,7 +118,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job07_UpdatePulseCounter()
+        public async Task UpdatePulseCounter()
         {
             await _rig.Connect();
             _rig.Device.PulseCounter = 4000000001;
@@ -127,7 +127,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job08_Terminal_SendsShowsRecallsAndCloses()
+        public async Task Terminal_SendsShowsRecallsAndCloses()
         {
             await _rig.Connect();
             var main = _rig.Main;
@@ -155,7 +155,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job09_SetTyp_ReasksOnInvalid_CancelSendsNothing_ConfirmSends()
+        public async Task SetTyp_ReasksOnInvalid_CancelSendsNothing_ConfirmSends()
         {
             await _rig.Connect();
             _rig.User.TypAnswers.Enqueue(null);
@@ -186,7 +186,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job10_ResetLaser_BlocksUntilComplete()
+        public async Task ResetLaser_BlocksUntilComplete()
         {
             await _rig.Connect();
             var reset = _rig.Main.ResetLaser.Run();
@@ -201,7 +201,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job11_Interlock_StopsNotifiesPollsAgain_ThenResets_AndDrivesReady()
+        public async Task Interlock_StopsNotifiesPollsAgain_ThenResets_AndDrivesReady()
         {
             await _rig.Connect();
             var laser = _rig.Laser;
@@ -226,7 +226,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job12_Errors_AreQueuedShownAndListed_TimeoutAsksForAPortAgain()
+        public async Task Errors_AreQueuedShownAndListed_TimeoutAsksForAPortAgain()
         {
             await _rig.Connect();
             _rig.Device.Answering = false;
@@ -243,7 +243,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job13_Disconnect_ResetsEverythingAndAsksForAPort()
+        public async Task Disconnect_ResetsEverythingAndAsksForAPort()
         {
             await _rig.Connect();
             _rig.Device.HeadFault = 0x1;
@@ -269,7 +269,7 @@ namespace FlareNX.Tests
         }
 
         [Fact]
-        public async Task Job14_Exit_SwitchesEmissionOffAndDisconnects()
+        public async Task Exit_SwitchesEmissionOffAndDisconnects()
         {
             await _rig.Connect();
             await _rig.Main.LightSwitch.Run();
